@@ -22,7 +22,7 @@ namespace p3dm2lxo
 
         public override Int16 ReadInt16()
         {
-            if (EndianMode == p3dm2lxo.EndianMode.BigEndian)
+            if (EndianMode == p3dm2lxo.EndianMode.LittleEndian)
                 return base.ReadInt16();
 
             Int16 b1 = base.ReadByte();

@@ -2218,7 +2218,7 @@ namespace p3dm2lxo
 
                 //FINALIZE
                 fs.Position = 0x04;
-                s.Write((UInt32)fs.Length);
+                s.Write((UInt32)(fs.Length - 8));
             }
 			
 			// A cache file is only written when at least one #Animation# tag was read for this
