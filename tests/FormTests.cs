@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -58,7 +59,7 @@ namespace p3dm2lxo.Tests
             timer.Dispose();
         }
 
-        static System.Collections.Generic.IEnumerable<Control> All(Control parent) {
+        static IEnumerable<Control> All(Control parent) {
             foreach (Control c in parent.Controls) {
                 yield return c;
                 foreach (Control child in All(c)) {
@@ -85,7 +86,7 @@ namespace p3dm2lxo.Tests
             return lod;
         }
 
-        ListBox List {
+        ListBox Resolutions {
             get { return Field<ListBox>(form, "lbResolutions"); }
         }
 
@@ -97,7 +98,7 @@ namespace p3dm2lxo.Tests
         /// Opens the model, selects every LOD, runs Process and returns the chunks of the first
         /// LOD's object file.
         /// </summary>
-        System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, byte[]>> Export(Lod lod) {
+        List<KeyValuePair<string, byte[]>> Export(Lod lod) {
             Open(Mlod.Write(folder, "model.p3d", "P3DM", lod));
             Call(form, "btnProcess_Click");
             return Mlod.Chunks(File.ReadAllBytes(Path.Combine(folder, "model-1.0.lwo")));
@@ -116,7 +117,7 @@ namespace p3dm2lxo.Tests
         public void OpenListsEveryLodByResolution() {
             Open(Mlod.Write(folder, "model.p3d", "P3DM", Quad(), Triangle(1e13f), Triangle(20000f)));
 
-            Assert.Equal(new object[] { "1.0", "1.00E+013 - Geometry", "20000.0" }, List.Items.Cast<object>().ToArray());
+            Assert.Equal(new object[] { "1.0", "1.00E+013 - Geometry", "20000.0" }, Resolutions.Items.Cast<object>().ToArray());
             Assert.Equal("p3dm2lxo v1.0.0.0 - model.p3d", form.Text);
             Assert.True(Process.Enabled);
         }
@@ -125,7 +126,7 @@ namespace p3dm2lxo.Tests
         public void OpenRejectsAFileWhoseFirstLodIsNotP3dm() {
             Open(Mlod.Write(folder, "old.p3d", "SP3X", Triangle(1f)));
 
-            Assert.Empty(List.Items);
+            Assert.Empty(Resolutions.Items);
             Assert.Equal("old.p3d - NOT a P3DM mlod!", Field<ToolStripStatusLabel>(form, "toolStripStatusLabel").Text);
         }
 
@@ -146,9 +147,9 @@ namespace p3dm2lxo.Tests
         public void SelectingALodEnablesProcess() {
             Open(Mlod.Write(folder, "model.p3d", "P3DM", Quad(), Triangle(1e13f)));
 
-            List.ClearSelected();
+            Resolutions.ClearSelected();
             Assert.False(Process.Enabled);
-            List.SetSelected(1, true);
+            Resolutions.SetSelected(1, true);
             Assert.True(Process.Enabled);
         }
 
@@ -156,8 +157,8 @@ namespace p3dm2lxo.Tests
         public void ProcessWritesEachSelectedLodBesideTheModel() {
             Lod quad = Quad().Selection("wheel", new byte[] { 1, 0, 0, 0 }, new byte[] { 1, 0, 0 }).Frame(0f).Frame(0.5f).Frame(1f);
             Open(Mlod.Write(folder, "model.p3d", "P3DM", quad, Triangle(1e13f), Triangle(20000f)));
-            List.SetSelected(1, true);
-            List.SetSelected(2, true);
+            Resolutions.SetSelected(1, true);
+            Resolutions.SetSelected(2, true);
 
             Call(form, "btnProcess_Click");
 
@@ -182,7 +183,7 @@ namespace p3dm2lxo.Tests
             Assert.Equal(0.5f, Mlod.Single(mdd, 8));
             Assert.Equal(1.5f, Mlod.Single(mdd, 28));
 
-            Assert.Empty(List.Items);
+            Assert.Empty(Resolutions.Items);
             Assert.False(Process.Enabled);
         }
 
