@@ -173,8 +173,7 @@ namespace p3dm2lxo.Tests
             Assert.Equal(new string[] { "Default", "Default", "wheel", "Default", "data\\a.paa", "data\\b.paa" }, Mlod.Tags(Mlod.Chunk(chunks, "TAGS", null)));
             Assert.Equal(4 * 12, Mlod.Chunk(chunks, "PNTS", null).Length);
             Assert.Equal(4 + (2 + 8) + (2 + 6) + (2 + 6), Mlod.Chunk(chunks, "POLS", "FACE").Length);
-            byte[] surf = Mlod.Chunk(chunks, "PTAG", "SURF");
-            Assert.Equal(new int[] { 0, 4, 2, 4, 1, 5 }, Enumerable.Range(0, 6).Select(i => Mlod.UInt16(surf, 4 + 2 * i)).ToArray());
+            Assert.Equal(new int[] { 0, 4, 2, 4, 1, 5 }, Mlod.PolygonTags(chunks, "SURF"));
 
             byte[] mdd = File.ReadAllBytes(Path.Combine(folder, "model-1.0.mdd"));
             Assert.Equal(2u, Mlod.UInt32(mdd, 0));
@@ -203,8 +202,7 @@ namespace p3dm2lxo.Tests
             var chunks = Export(lod);
 
             Assert.Equal(new string[] { "Default", "Default", "wheel;left door", "wheel", "Default" }, Mlod.Tags(Mlod.Chunk(chunks, "TAGS", null)).Take(5).ToArray());
-            byte[] pick = Mlod.Chunk(chunks, "PTAG", "PICK");
-            Assert.Equal(new int[] { 0, 2, 1, 3, 2, 4 }, Enumerable.Range(0, 6).Select(i => Mlod.UInt16(pick, 4 + 2 * i)).ToArray());
+            Assert.Equal(new int[] { 0, 2, 1, 3, 2, 4 }, Mlod.PolygonTags(chunks, "PICK"));
         }
 
         [Fact]
@@ -215,8 +213,7 @@ namespace p3dm2lxo.Tests
             var chunks = Export(lod);
 
             Assert.Equal(new string[] { "Default", "Default", "Default", "data\\b.paa" }, Mlod.Tags(Mlod.Chunk(chunks, "TAGS", null)));
-            byte[] surf = Mlod.Chunk(chunks, "PTAG", "SURF");
-            Assert.Equal(new int[] { 0, 2, 2, 2, 1, 3 }, Enumerable.Range(0, 6).Select(i => Mlod.UInt16(surf, 4 + 2 * i)).ToArray());
+            Assert.Equal(new int[] { 0, 2, 2, 2, 1, 3 }, Mlod.PolygonTags(chunks, "SURF"));
             Assert.Equal(2, chunks.Count(c => c.Key == "SURF"));
         }
 

@@ -115,6 +115,18 @@ namespace p3dm2lxo.Tests
         }
 
         /// <summary>
+        /// The (face, tag) pairs of a PTAG chunk of the given type, flattened in file order.
+        /// </summary>
+        public static int[] PolygonTags(List<KeyValuePair<string, byte[]>> chunks, string type) {
+            byte[] ptag = Chunk(chunks, "PTAG", type);
+            int[] values = new int[(ptag.Length - 4) / 2];
+            for (int i = 0; i < values.Length; i++) {
+                values[i] = UInt16(ptag, 4 + 2 * i);
+            }
+            return values;
+        }
+
+        /// <summary>
         /// The zero-terminated strings of a TAGS chunk, with their padding dropped.
         /// </summary>
         public static string[] Tags(byte[] tags) {
