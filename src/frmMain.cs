@@ -497,8 +497,7 @@ namespace p3dm2lxo
 				}
 
 				int x = 0;
-                // This do-while reads one point before testing the count.
-                do
+                while (x < noOfPoints)
                 {
 					LODs[z].Points[x].x = br.ReadSingle();
 					LODs[z].Points[x].y = br.ReadSingle();
@@ -506,7 +505,7 @@ namespace p3dm2lxo
 					x++;
 					// Skips the fourth float stored with each point.
 					br.ReadSingle();
-                } while (x < noOfPoints);
+                }
 
                 if (noOfNormals != 0) {
                     x = 0;
@@ -554,7 +553,7 @@ namespace p3dm2lxo
 								LODs[z].Faces[x].Vertices[i].PositionXYZ.y = LODs[z].Points[position1].y;
 								LODs[z].Faces[x].Vertices[i].PositionXYZ.z = LODs[z].Points[position1].z;
 							}
-							if( normal1 >= 0 & normal1 <= LODs[z].Normals.GetUpperBound(0) ){
+							if( LODs[z].Normals != null && normal1 >= 0 & normal1 <= LODs[z].Normals.GetUpperBound(0) ){
 								LODs[z].Faces[x].Vertices[i].NormalXYZ.x = LODs[z].Normals[normal1].x;
 								LODs[z].Faces[x].Vertices[i].NormalXYZ.y = LODs[z].Normals[normal1].y;
 								LODs[z].Faces[x].Vertices[i].NormalXYZ.z = LODs[z].Normals[normal1].z;
@@ -674,22 +673,22 @@ namespace p3dm2lxo
 									LODs[z].Properties = new structProperty[1];
                                     LODs[z].Properties[0].Offset = startPos;
 									noofbytes = br.ReadInt32();
-                                    LODs[z].Properties[0].Name = ReadAsciiz();
+                                    LODs[z].Properties[0].Name = ReadAsciiz() ?? "";
                                     // Name and value each fill a fixed 64-byte field. ReadAsciiz
                                     // consumed length + 1 bytes, so the seek moves forward 63 -
                                     // length to reach the end of the field. For example, "lod"
                                     // uses 4 bytes and then seeks 60.
                                     ms.Seek(63 - LODs[z].Properties[0].Name.Length, SeekOrigin.Current);
-                                    LODs[z].Properties[0].Value = ReadAsciiz();
+                                    LODs[z].Properties[0].Value = ReadAsciiz() ?? "";
                                     ms.Seek(63 - LODs[z].Properties[0].Value.Length, SeekOrigin.Current);
 								}else{
 									n = LODs[z].Properties.GetLength(0);
 									Array.Resize<structProperty>(ref LODs[z].Properties, n + 1);
 									LODs[z].Properties[n].Offset = startPos;
 									noofbytes = br.ReadInt32();
-									LODs[z].Properties[n].Name = ReadAsciiz();
+									LODs[z].Properties[n].Name = ReadAsciiz() ?? "";
 									ms.Seek(63 - LODs[z].Properties[n].Name.Length, SeekOrigin.Current);
-									LODs[z].Properties[n].Value = ReadAsciiz();
+									LODs[z].Properties[n].Value = ReadAsciiz() ?? "";
 									ms.Seek(63 - LODs[z].Properties[n].Value.Length, SeekOrigin.Current);
 								}
 								br.ReadByte();

@@ -144,6 +144,26 @@ namespace p3dm2lxo.Tests
         }
 
         [Fact]
+        public void OpenReadsLodsWithoutPointsOrNormalsAndPropertiesWithoutValues() {
+            Lod empty = new Lod();
+            empty.Resolution = 1f;
+            empty.Points = new float[0][];
+            empty.Faces = new int[0][];
+            empty.Textures = new string[0];
+            Lod bare = Triangle(2f).Property("lod", "").Property("autocenter", "");
+            bare.Normals = 0;
+
+            Open(Mlod.Write(folder, "model.p3d", "P3DM", empty, bare));
+            Assert.Equal(new object[] { "1.0", "2.0" }, Resolutions.Items.Cast<object>().ToArray());
+            Resolutions.SetSelected(1, true);
+            Call(form, "btnProcess_Click");
+
+            var chunks = Mlod.Chunks(File.ReadAllBytes(Path.Combine(folder, "model-2.0.lwo")));
+            Assert.Equal(4 + 8, Mlod.Chunk(chunks, "POLS", "FACE").Length);
+            Assert.Equal(20, Mlod.Chunk(chunks, "VMAP", "NORM").Length);
+        }
+
+        [Fact]
         public void SelectingALodEnablesProcess() {
             Open(Mlod.Write(folder, "model.p3d", "P3DM", Quad(), Triangle(1e13f)));
 

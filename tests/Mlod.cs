@@ -15,6 +15,7 @@ namespace p3dm2lxo.Tests
         public float[][] Points;
         public int[][] Faces;
         public string[] Textures;
+        public int Normals = 1;
         public List<KeyValuePair<string, byte[]>> Tags = new List<KeyValuePair<string, byte[]>>();
 
         public Lod Selection(string name, byte[] points, byte[] faces) {
@@ -22,6 +23,14 @@ namespace p3dm2lxo.Tests
             points.CopyTo(data, 0);
             faces.CopyTo(data, points.Length);
             Tags.Add(new KeyValuePair<string, byte[]>(name, data));
+            return this;
+        }
+
+        public Lod Property(string name, string value) {
+            byte[] data = new byte[128];
+            Encoding.ASCII.GetBytes(name).CopyTo(data, 0);
+            Encoding.ASCII.GetBytes(value).CopyTo(data, 64);
+            Tags.Add(new KeyValuePair<string, byte[]>("#Property#", data));
             return this;
         }
 
@@ -52,11 +61,13 @@ namespace p3dm2lxo.Tests
             foreach (Lod lod in lods) {
                 w.Write(Encoding.ASCII.GetBytes(lodTag));
                 w.Write(0x1C); w.Write(0);
-                w.Write(lod.Points.Length); w.Write(1); w.Write(lod.Faces.Length); w.Write(0);
+                w.Write(lod.Points.Length); w.Write(lod.Normals); w.Write(lod.Faces.Length); w.Write(0);
                 foreach (float[] p in lod.Points) {
                     w.Write(p[0]); w.Write(p[1]); w.Write(p[2]); w.Write(0f);
                 }
-                w.Write(0f); w.Write(1f); w.Write(0f);
+                for (int n = 0; n < lod.Normals; n++) {
+                    w.Write(0f); w.Write(1f); w.Write(0f);
+                }
                 for (int f = 0; f < lod.Faces.Length; f++) {
                     w.Write(lod.Faces[f].Length);
                     for (int v = 0; v < 4; v++) {
