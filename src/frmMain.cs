@@ -1885,16 +1885,25 @@ namespace p3dm2lxo
                 // length.
                 s.Write("vert_normals\0\0".ToCharArray());
 
-                for (count = 0; count < normlen; count++)
+                for (count = 0; count < facelen; count++)
                 {
-                    // Normals are keyed by their own normal index, written as a point index.
-                    s.Write((UInt16)count);
-					normnx = LODs[lodno].Normals[count].x;
-					normny = LODs[lodno].Normals[count].y;
-					normnz = LODs[lodno].Normals[count].z;
-                    s.Write((float)normnx);
-                    s.Write((float)normny);
-                    s.Write((float)normnz);
+					vertcount = LODs[lodno].Faces[count].NoOfVertices;
+
+					for (j = 0; j < vertcount; j++){
+						// Normals are indexed apart from points, so each face vertex keys the
+						// normal it refers to by its own point index, as the UV map below does. A
+						// vertex whose normal index is out of range has no normal and is left out.
+						k = LODs[lodno].Faces[count].Vertices[j].NormalIndex;
+						if( k >= 0 & k < normlen ){
+							s.Write((UInt16)LODs[lodno].Faces[count].Vertices[j].PositionIndex);
+							normnx = LODs[lodno].Normals[k].x;
+							normny = LODs[lodno].Normals[k].y;
+							normnz = LODs[lodno].Normals[k].z;
+							s.Write((float)normnx);
+							s.Write((float)normny);
+							s.Write((float)normnz);
+						}
+					}
                 }
                 pos2 = fs.Position;
                 pos3 = (UInt32)(pos2 - (pos + 0x04));
@@ -2043,10 +2052,9 @@ namespace p3dm2lxo
                 for (count = 0; count < facelen; count++)
                 {
                     s.Write((UInt16)count);
-                    // Offset by 2 to skip the two "Default" tags written first in TAGS. Faces from
-                    // a LOD without components keep Group 0 and so point at the first group tag
-                    // slot.
-                    s.Write((UInt16)(LODs[lodno].Faces[count].Group + 2));
+                    // Offset by 2 to skip the two "Default" tags written first in TAGS. A LOD
+                    // without components has no group tags, so its faces take the "Default" tag 1.
+                    s.Write((UInt16)(grouplen == 0 ? 1 : LODs[lodno].Faces[count].Group + 2));
                 }
                 
                 pos2 = fs.Position;

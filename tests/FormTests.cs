@@ -194,6 +194,13 @@ namespace p3dm2lxo.Tests
             Assert.Equal(4 * 12, Mlod.Chunk(chunks, "PNTS", null).Length);
             Assert.Equal(4 + (2 + 8) + (2 + 6) + (2 + 6), Mlod.Chunk(chunks, "POLS", "FACE").Length);
             Assert.Equal(new int[] { 0, 4, 2, 4, 1, 5 }, Mlod.PolygonTags(chunks, "SURF"));
+            byte[] normals = Mlod.Chunk(chunks, "VMAP", "NORM");
+            int[] normalPoints = new int[(normals.Length - 20) / 14];
+            for (int i = 0; i < normalPoints.Length; i++) {
+                normalPoints[i] = Mlod.UInt16(normals, 20 + 14 * i);
+                Assert.Equal(1f, Mlod.Single(normals, 20 + 14 * i + 6));
+            }
+            Assert.Equal(new int[] { 0, 1, 2, 3, 0, 1, 2, 0, 2, 3 }, normalPoints);
 
             byte[] mdd = File.ReadAllBytes(Path.Combine(folder, "model-1.0.mdd"));
             Assert.Equal(2u, Mlod.UInt32(mdd, 0));
