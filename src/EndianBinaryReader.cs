@@ -22,14 +22,12 @@ namespace p3dm2lxo
 
         public override Int16 ReadInt16()
         {
-            if (EndianMode == p3dm2lxo.EndianMode.LittleEndian)
+            if (EndianMode == EndianMode.LittleEndian)
                 return base.ReadInt16();
 
             Int16 b1 = base.ReadByte();
             Int16 b2 = base.ReadByte();
-            Int16 ret = (Int16)((b1 << 8) + b2);
-
-            return ret;
+            return (Int16)((b1 << 8) + b2);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace p3dm2lxo
                 base.Write(value);
             else
             {
-                byte[] b = System.BitConverter.GetBytes(value);
+                byte[] b = BitConverter.GetBytes(value);
                 byte[] nb = new byte[] { b[1], b[0] };
                 base.Write(nb);
             }
@@ -82,7 +82,7 @@ namespace p3dm2lxo
                 base.Write(value);
             else
             {
-                byte[] b = System.BitConverter.GetBytes(value);
+                byte[] b = BitConverter.GetBytes(value);
                 // The four bytes are written in reverse of the order BitConverter returned.
                 byte[] nb = new byte[] { b[3], b[2], b[1], b[0] };
                 base.Write(nb);
