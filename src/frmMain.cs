@@ -113,7 +113,7 @@ namespace p3dm2lxo
 
             public structFace(int Dummy) {
 				NoOfVertices = default(int);
-                Vertices = new frmMain.structVertex[4];
+                Vertices = new structVertex[4];
 				Texture = "";
 				Material = "";
                 Section = default(int);
@@ -417,7 +417,6 @@ namespace p3dm2lxo
         /// </summary>
         private string ReadAsciiz() {
             StringBuilder sb = new StringBuilder();
-            sb.Remove(0, sb.Length);
 
             // PeekChar and ReadChar decode through the reader's encoding, which is UTF-8 by
             // default because none was given.
@@ -597,8 +596,8 @@ namespace p3dm2lxo
                 string Tag = new string(br.ReadChars(5));
 
                 int noofbytes;
-                float f;
-                int UVoffset;
+                float frameTime;
+                int noOfUVPoints;
                 int UVSetNo;
                 int n;
 				int len;
@@ -718,11 +717,11 @@ namespace p3dm2lxo
                                 for (x = 0; x < noOfFaces; x++) {
                                     // The number of UVs per face follows the face's own vertex
                                     // count, so faces must be parsed before the UV tag.
-                                    UVoffset = LODs[z].Faces[x].NoOfVertices;
-                                    LODs[z].UVSets[n].UVFaces[x].NoOfUVPoints = UVoffset;
-                                    LODs[z].UVSets[n].UVFaces[x].UVPoints = new structUVPoint[UVoffset];
+                                    noOfUVPoints = LODs[z].Faces[x].NoOfVertices;
+                                    LODs[z].UVSets[n].UVFaces[x].NoOfUVPoints = noOfUVPoints;
+                                    LODs[z].UVSets[n].UVFaces[x].UVPoints = new structUVPoint[noOfUVPoints];
 
-                                    for (int i = 0; i < UVoffset; i++) {
+                                    for (int i = 0; i < noOfUVPoints; i++) {
                                         LODs[z].UVSets[n].UVFaces[x].UVPoints[i].u = br.ReadSingle();
                                         LODs[z].UVSets[n].UVFaces[x].UVPoints[i].v = br.ReadSingle();
                                     }
@@ -767,9 +766,9 @@ namespace p3dm2lxo
                                 }
 
                                 noofbytes = br.ReadInt32();
-                                f = br.ReadSingle();
-                                LODs[z].Animations.FrameTimes[frame] = f;
-                                LODs[z].Animations.Frames[frame].FrameTime = f;
+                                frameTime = br.ReadSingle();
+                                LODs[z].Animations.FrameTimes[frame] = frameTime;
+                                LODs[z].Animations.Frames[frame].FrameTime = frameTime;
 								LODs[z].Animations.Frames[frame].Points = new structXYZ[noOfPoints];
 								for (x = 0; x < noOfPoints; x++){
 									LODs[z].Animations.Frames[frame].Points[x].x = br.ReadSingle();
@@ -1706,22 +1705,22 @@ namespace p3dm2lxo
 		private void ExportModo(int lodno)
 		{
 			string filenameBase = fi.Name.Substring(0, fi.Name.Length - 4);
-			string newName;
+			string resolutionLabel;
 
 			float resolution = LODs[lodno].Resolution;
 			if (LODs[lodno].ResolutionType != null) {
-                newName = LODs[lodno].ResolutionType;
+                resolutionLabel = LODs[lodno].ResolutionType;
             }
             else {
 				if ( resolution > 12000.00f )
 				{
-					newName = resolution.ToString("E2");
+					resolutionLabel = resolution.ToString("E2");
 				}else{
-					newName = resolution.ToString("F1");
+					resolutionLabel = resolution.ToString("F1");
 				}
 			}
 			
-			string lxoName = filenameBase + "-" + newName;
+			string lxoName = filenameBase + "-" + resolutionLabel;
 			
 			string lxo = fi.DirectoryName + "\\" + lxoName + ".lxo";
 			string lwo = fi.DirectoryName + "\\" + lxoName + ".lwo";
@@ -1736,11 +1735,11 @@ namespace p3dm2lxo
 				s.EndianMode = EndianMode.BigEndian;
 				long pos = 0;
 				long pos2 = 0;
-				int count, j, vertcount, k, os;
-				UInt32 pos3;
+				int count, j, vertcount, k, remainder;
+				UInt32 chunkLength;
 				string str;
-				float faceU, faceV, normnx, normny, normnz;
-				byte weightf;
+				float faceU, faceV;
+				byte weight;
 				
 				int complen = 0;
 				int texlen = 0;
@@ -1794,8 +1793,8 @@ namespace p3dm2lxo
 					// Strings in this format are padded to an even byte length. For example,
 					// "Ab\0" has length 3 and gets one more "\0" to make 4, while "Abc\0" has
 					// length 4 and stays as it is.
-					Math.DivRem(str.Length, 2, out os);
-					if (os != 0) {
+					Math.DivRem(str.Length, 2, out remainder);
+					if (remainder != 0) {
 						str = str + "\0";
 					}
 					s.Write(str.ToCharArray());	
@@ -1809,8 +1808,8 @@ namespace p3dm2lxo
 					LODs[lodno].Sections[i].TAGS_Index = j;
 					str = LODs[lodno].Textures[i] + "\0";
 					
-					Math.DivRem(str.Length, 2, out os);
-					if( os != 0){
+					Math.DivRem(str.Length, 2, out remainder);
+					if( remainder != 0){
 						str = str + "\0";
 					}
 					s.Write(str.ToCharArray());						
@@ -1823,9 +1822,9 @@ namespace p3dm2lxo
 				// + 4 up to the current end. For example, a length field at 12 and an end at 40
 				// give 40 - (12 + 4) = 24. Every chunk below reserves a zero length, writes its
 				// body, then seeks back to patch the length in the same way.
-				pos3 = (UInt32)(pos2 - (pos + 0x04));
+				chunkLength = (UInt32)(pos2 - (pos + 0x04));
 				fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
                 fs.Position = pos2;
 
 				
@@ -1835,19 +1834,19 @@ namespace p3dm2lxo
                 s.Write(0);
                 s.Write((UInt16)0);
                 s.Write((UInt16)0);
-                s.Write((Single)0f);
-                s.Write((Single)0f);
-                s.Write((Single)0f);
-				str = newName + "\0";
-                Math.DivRem(str.Length, 2, out os);
-                if (os != 0) {
+                s.Write(0f);
+                s.Write(0f);
+                s.Write(0f);
+				str = resolutionLabel + "\0";
+                Math.DivRem(str.Length, 2, out remainder);
+                if (remainder != 0) {
                     str = str + "\0";
                 }
                 s.Write(str.ToCharArray());
                 pos2 = fs.Position;
-                pos3 = (UInt32)(pos2 - (pos + 0x04));
+                chunkLength = (UInt32)(pos2 - (pos + 0x04));
                 fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
                 fs.Position = pos2;
 
                 //write Verticies
@@ -1857,14 +1856,14 @@ namespace p3dm2lxo
                 for (count = 0; count < pntlen; count++)
                 {
 					// Points are written as stored, with X not negated, unlike the text exports.
-					s.Write((Single)LODs[lodno].Points[count].x);
-					s.Write((Single)LODs[lodno].Points[count].y);
-					s.Write((Single)LODs[lodno].Points[count].z);
+					s.Write(LODs[lodno].Points[count].x);
+					s.Write(LODs[lodno].Points[count].y);
+					s.Write(LODs[lodno].Points[count].z);
                 }
                 pos2 = fs.Position;
-                pos3 = (UInt32)(pos2 - (pos + 0x04));
+                chunkLength = (UInt32)(pos2 - (pos + 0x04));
                 fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
 				fs.Position = pos2;
 
                 //MAP VMPA
@@ -1896,19 +1895,16 @@ namespace p3dm2lxo
 						k = LODs[lodno].Faces[count].Vertices[j].NormalIndex;
 						if( k >= 0 & k < normlen ){
 							s.Write((UInt16)LODs[lodno].Faces[count].Vertices[j].PositionIndex);
-							normnx = LODs[lodno].Normals[k].x;
-							normny = LODs[lodno].Normals[k].y;
-							normnz = LODs[lodno].Normals[k].z;
-							s.Write((float)normnx);
-							s.Write((float)normny);
-							s.Write((float)normnz);
+							s.Write(LODs[lodno].Normals[k].x);
+							s.Write(LODs[lodno].Normals[k].y);
+							s.Write(LODs[lodno].Normals[k].z);
 						}
 					}
                 }
                 pos2 = fs.Position;
-                pos3 = (UInt32)(pos2 - (pos + 0x04));
+                chunkLength = (UInt32)(pos2 - (pos + 0x04));
                 fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
                 fs.Position = pos2;
 
 				//Point selection sets
@@ -1928,8 +1924,8 @@ namespace p3dm2lxo
 							s.Write("PICK".ToCharArray());
 							s.Write((UInt16)0);
 							str = LODs[lodno].Components[count].Name + "\0";
-							Math.DivRem(str.Length, 2, out os);
-							if (os != 0) {
+							Math.DivRem(str.Length, 2, out remainder);
+							if (remainder != 0) {
 								str = str + "\0";
 							}
 							s.Write(str.ToCharArray());
@@ -1940,9 +1936,9 @@ namespace p3dm2lxo
 								}
 							}
 							pos2 = fs.Position;
-							pos3 = (UInt32)(pos2 - (pos + 0x04));
+							chunkLength = (UInt32)(pos2 - (pos + 0x04));
 							fs.Position = pos;
-							s.Write( pos3 );
+							s.Write( chunkLength );
 							fs.Position = pos2;
 						}
 					}
@@ -1972,9 +1968,9 @@ namespace p3dm2lxo
 					}
 				}
 				pos2 = fs.Position;
-				pos3 = (UInt32)(pos2 - (pos + 0x04));
+				chunkLength = (UInt32)(pos2 - (pos + 0x04));
 				fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
 				fs.Position = pos2;
 
 				//UV map
@@ -2002,14 +1998,14 @@ namespace p3dm2lxo
 						faceV = LODs[lodno].Faces[count].Vertices[j].UV.v;
 						if (faceU > 1f) { faceU = faceU - 1; }
 						faceV = (1 - faceV);
-						s.Write((Single)faceU);
-						s.Write((Single)faceV);
+						s.Write(faceU);
+						s.Write(faceV);
 					}
 				}
 				pos2 = fs.Position;
-				pos3 = (UInt32)(pos2 - (pos + 0x04));
+				chunkLength = (UInt32)(pos2 - (pos + 0x04));
 				fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
 				fs.Position = pos2;
 
 				//delta
@@ -2033,14 +2029,14 @@ namespace p3dm2lxo
 						faceV = LODs[lodno].Faces[count].Vertices[j].UV.v;
 						if (faceU > 1f) { faceU = faceU - 1; }
 						faceV = (1 - faceV);
-						s.Write((Single)faceU);
-						s.Write((Single)faceV);
+						s.Write(faceU);
+						s.Write(faceV);
 					}
 				}
 				pos2 = fs.Position;
-				pos3 = (UInt32)(pos2 - (pos + 0x04));
+				chunkLength = (UInt32)(pos2 - (pos + 0x04));
 				fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
 				fs.Position = pos2;
 
                 //PTAG : Pick Tag (required)
@@ -2058,9 +2054,9 @@ namespace p3dm2lxo
                 }
                 
                 pos2 = fs.Position;
-                pos3 = (UInt32)(pos2 - (pos + 0x04));
+                chunkLength = (UInt32)(pos2 - (pos + 0x04));
                 fs.Position = pos;
-				s.Write( pos3 );
+				s.Write( chunkLength );
                 fs.Position = pos2;
 
 				//WGHT
@@ -2077,26 +2073,25 @@ namespace p3dm2lxo
 						s.Write("WGHT".ToCharArray());
 						s.Write((UInt16)1);
 						str = LODs[lodno].Components[count].Name + "\0";
-						Math.DivRem(str.Length, 2, out os);
-						if (os != 0) {
+						Math.DivRem(str.Length, 2, out remainder);
+						if (remainder != 0) {
 							str = str + "\0";
 						}
 						s.Write(str.ToCharArray());
 						for (j = 0; j < pntlen; j++){
-							weightf = LODs[lodno].Components[count].Points[j];
-							if( weightf != 0 ){
+							weight = LODs[lodno].Components[count].Points[j];
+							if( weight != 0 ){
 								// Converts the stored byte into a weight. Byte 1 gives (256 - 1) /
 								// 255 = 1.0, and byte 255 gives 1 / 255 ≈ 0.0039. A byte of 0
 								// means the point is not in the component and is skipped.
-								normnx = ( 256f - weightf ) / 255f;
 								s.Write((UInt16)j);
-								s.Write((Single)normnx);
+								s.Write(( 256f - weight ) / 255f);
 							}
 						}
 						pos2 = fs.Position;
-						pos3 = (UInt32)(pos2 - (pos + 0x04));
+						chunkLength = (UInt32)(pos2 - (pos + 0x04));
 						fs.Position = pos;
-						s.Write( pos3 );
+						s.Write( chunkLength );
 						fs.Position = pos2;
 					}
 				}
@@ -2118,9 +2113,9 @@ namespace p3dm2lxo
 					}
                 }
                 pos2 = fs.Position;
-                pos3 = (UInt32)(pos2 - (pos + 0x04));
-                fs.Position = (pos);
-				s.Write( pos3 );
+                chunkLength = (UInt32)(pos2 - (pos + 0x04));
+                fs.Position = pos;
+				s.Write( chunkLength );
                 fs.Position = pos2;
 
 				//CLIP (Texture Clips)
@@ -2137,17 +2132,17 @@ namespace p3dm2lxo
 					s.Write("STIL".ToCharArray());
 					str = LODs[lodno].Textures[count] + "\0";
 					
-					Math.DivRem(str.Length, 2, out os);
-					if (os != 0) {
+					Math.DivRem(str.Length, 2, out remainder);
+					if (remainder != 0) {
 						str = str + "\0";
 					}
 					s.Write((UInt16)str.Length);
 					s.Write(str.ToCharArray());
 					
 					pos2 = fs.Position;
-					pos3 = (UInt32)(pos2 - (pos + 0x04));
-					fs.Position = (pos);
-					s.Write( pos3 );
+					chunkLength = (UInt32)(pos2 - (pos + 0x04));
+					fs.Position = pos;
+					s.Write( chunkLength );
 					fs.Position = pos2;
 				}
 
@@ -2159,8 +2154,8 @@ namespace p3dm2lxo
                     s.Write(0);                                 //SURF Length
 					str = LODs[lodno].Textures[count] + "\0";	//SURF Name
 					
-					Math.DivRem(str.Length, 2, out os);
-					if( os != 0){
+					Math.DivRem(str.Length, 2, out remainder);
+					if( remainder != 0){
 						str = str + "\0";
 					}
                     s.Write(str.ToCharArray());
@@ -2186,7 +2181,7 @@ namespace p3dm2lxo
 								s.Write("OPAC".ToCharArray());
 								s.Write((UInt16)8);             //OPAC Sub Chunk Length (always 8)
 								s.Write((UInt16)0);             //OPAC TYPE (always 0)
-								s.Write((Single)1f);            //OPAC VALUE (always 1)
+								s.Write(1f);                    //OPAC VALUE (always 1)
 								s.Write((UInt16)0);             //OPAC ENVELOPE INDEX (Always 0)
 							//ENAB
 							s.Write("ENAB".ToCharArray());
@@ -2217,9 +2212,9 @@ namespace p3dm2lxo
 					
 					//SURF length
 					pos2 = fs.Position;
-                    pos3 = (UInt32)(pos2 - (pos + 0x04));
-                    fs.Position = (pos);
-                    s.Write(pos3);
+                    chunkLength = (UInt32)(pos2 - (pos + 0x04));
+                    fs.Position = pos;
+                    s.Write(chunkLength);
                     fs.Position = pos2;
                 }		
 
@@ -2234,8 +2229,8 @@ namespace p3dm2lxo
 				// create mdd from animation data
 				int frames = LODs[lodno].Animations.Frames.GetLength(0);
 				int noOfPoints = LODs[lodno].Points.GetLength(0);
-				using (FileStream streamTest = new FileStream( mdd, FileMode.Create)){
-					EndianBinaryWriter s = new EndianBinaryWriter(streamTest);
+				using (FileStream fs = new FileStream( mdd, FileMode.Create)){
+					EndianBinaryWriter s = new EndianBinaryWriter(fs);
 					s.EndianMode = EndianMode.BigEndian;
 					// The cache leaves out the first animation frame. Both the header count and
 					// the loops start from frame 1, so 5 frames read from the file give a count of
